@@ -1,0 +1,66 @@
+/*
+ * Opens one on-device database connection lazily and returns that same instance to every caller.
+ * The constructor only resolves the file path, falling back to the default locator, and keeps the
+ * optional key setter. GetAsyncConnection builds the connection string on its first call and
+ * stores the connection in a static field.
+ */
+using System;
+using PribeRix.DataAccess.FileLocator;
+using SQLite;
+
+namespace PribeRix.DataAccess.SQLite.Connection
+{
+    public class SynotroSQLiteConnection : ISynotroSQLiteCon
+    {
+        private string _dbPath;
+        /// <summary>
+        /// Static, so every instance shares one connection, even instances built with another path
+        /// or key; the first caller's settings win.
+        /// </summary>
+        private static volatile SQLiteAsyncConnection _sqliteAsyncConnection;
+        private readonly ISQLiteCipherKeySetter _sqLiteCipherKeySetter = null;
+
+        public SynotroSQLiteConnection(IDbFileLocator sqLiteDbFileLocator = null, ISQLiteCipherKeySetter sqLiteCipherKeySetter = null)
+        {
+            if (sqLiteDbFileLocator == null)
+            {
+                sqLiteDbFileLocator = new SQLiteDbFileLocator();
+            }
+
+            if (sqLiteCipherKeySetter != null)
+                _sqLiteCipherKeySetter = sqLiteCipherKeySetter;
+
+            _dbPath = sqLiteDbFileLocator.FullPath;
+        }
+
+        public SQLiteAsyncConnection GetAsyncConnection()
+        {
+            if (_sqliteAsyncConnection != null)
+                return _sqliteAsyncConnection;
+
+            var sqlCConnectionString = new SQLiteConnectionString(_dbPath,
+                SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex,
+                false);
+
+            Console.WriteLine("========= SQLCIPHER =======");
+            if (_sqLiteCipherKeySetter != null)
+            {
+                // Only the passphrase is used: a blank passphrase, or a setter built with a byte
+                // key, opens the file without a key.
+                if (!string.IsNullOrWhiteSpace(_sqLiteCipherKeySetter.PassPhraseKey))
+                {
+                    sqlCConnectionString = new SQLiteConnectionString(_dbPath,
+                        SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, false,
+                        _sqLiteCipherKeySetter.PassPhraseKey);
+                }
+            }
+
+            _sqliteAsyncConnection = new SQLiteAsyncConnection(sqlCConnectionString);
+
+            string test = _sqliteAsyncConnection.ExecuteScalarAsync<string>("PRAGMA cipher_version").GetAwaiter()
+                .GetResult();
+
+            return _sqliteAsyncConnection;
+        }
+    }
+}
