@@ -17,7 +17,7 @@ namespace PribeRix.DataAccess.SQLite
 {
     public class SynotroDataAccessSQLite<TEntity, TEntityDTO, TCommonInterface, TEntityIdType>
         : SynotroTransactionalDataAccessorBase<TEntity, TEntityDTO, TCommonInterface, TEntityIdType>
-        where TEntity : ISynotroEntity<TEntityIdType>, TCommonInterface
+        where TEntity : class, ISynotroEntity<TEntityIdType>, TCommonInterface
         where TEntityDTO : class, ISynotroEntityDto<TEntity, TEntityIdType>, TEntity, TCommonInterface, new()
         where TCommonInterface : ISynotroEntity<TEntityIdType>
 

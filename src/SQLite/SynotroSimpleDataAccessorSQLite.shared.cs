@@ -379,7 +379,7 @@ namespace PribeRix.DataAccess.SQLite
             }
         }
         
-        public override async Task<(bool, string)> BeginTransactionAsync()
+        public override async Task<(bool transactionBeginResult, string transactionSavePoint)> BeginTransactionAsync()
         {
             var result = (false, "");
             try
@@ -402,7 +402,7 @@ namespace PribeRix.DataAccess.SQLite
             }
         }
 
-        public override async Task<(bool, string)> SaveTransactionPointAsync()
+        public override async Task<(bool transactionBeginResult, string transactionSavePoint)> SaveTransactionPointAsync()
         {
             var result = (false, "");
             try

@@ -70,7 +70,7 @@ namespace PribeRix.DataAccess.SQLite
                     {
                         _logger.Warning($"Could use the filter directly with SQLiteEngine : {filter}{e}");
                         var onMemoryList = await _dbAsyncConnection.Table<TEntity>().ToListAsync();
-                        result = onMemoryList.FindAll(filter.Compile());
+                        result = onMemoryList.FindAll(filter.Compile().Invoke);
 
                     }
                 }
@@ -317,7 +317,7 @@ namespace PribeRix.DataAccess.SQLite
                     {
                         _logger.Warning($"Couldn't apply filter to SQLite Engine.{e}");
                         var onMemoryList = await _dbAsyncConnection.Table<TEntity>().ToListAsync();
-                        items = onMemoryList?.FindAll(filter.Compile());
+                        items = onMemoryList?.FindAll(filter.Compile().Invoke);
                     }
                 }
 
@@ -464,7 +464,7 @@ namespace PribeRix.DataAccess.SQLite
                     {
                         _logger.Warning($"Could not use the filter directly with SQLiteEngine : {filter}{e}");
                         var onMemoryList = await _dbAsyncConnection.GetAllWithChildrenAsync<TEntity>(null, recursive);
-                        result = onMemoryList.FindAll(filter.Compile());
+                        result = onMemoryList.FindAll(filter.Compile().Invoke);
                     }
                 }
                 else

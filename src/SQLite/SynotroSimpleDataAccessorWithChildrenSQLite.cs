@@ -5,7 +5,6 @@
 using PribeRix.Core.Entities;
 using PribeRix.Core.Log;
 using PribeRix.DataAccess.Accessor;
-using PribeRix.DataAccess.Connection;
 using PribeRix.DataAccess.DataAccessor;
 using PribeRix.DataAccess.FileLocator;
 using PribeRix.DataAccess.SQLite.Connection;

@@ -2,7 +2,7 @@
  * Registers the given key setter as the singleton ISQLiteCipherKeySetter in the shared IoC
  * container.
  */
-using PribeRix.Core.Synotro;
+using static PribeRix.Core.Synotro;
 
 namespace PribeRix.DataAccess.SQLite.Connection
 {

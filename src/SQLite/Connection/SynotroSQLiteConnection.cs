@@ -55,6 +55,8 @@ namespace PribeRix.DataAccess.SQLite.Connection
                 }
             }
 
+            SQLitePCL.Batteries_V2.Init();
+            SQLitePCL.raw.FreezeProvider();
             _sqliteAsyncConnection = new SQLiteAsyncConnection(sqlCConnectionString);
 
             string test = _sqliteAsyncConnection.ExecuteScalarAsync<string>("PRAGMA cipher_version").GetAwaiter()
