@@ -1,0 +1,54 @@
+using System;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using PribeRix.Core;
+using PribeRix.DataAccess.SQLite;
+using Xunit;
+
+namespace PribeRix.DataAccess.Tests
+{
+    public class DtoAccessorTests
+    {
+        private readonly SynotroDataAccessSQLite<Thing, ThingDto, IThing, long> _things = new SynotroDataAccessSQLite<Thing, ThingDto, IThing, long>(TestDatabase.Logger, Synotro.IoC);
+
+        public DtoAccessorTests()
+        {
+            _things.DropAsync(recreate: true).Wait();
+        }
+
+        private static bool IsB(IThing thing)
+        {
+            return thing.Name == "b";
+        }
+
+        [Fact]
+        public async Task StoresEntitiesThroughTheirDtoAndFiltersOnTheInterface()
+        {
+            Assert.True(await _things.InsertItemsAsync(new[] { new Thing { Id = 1, Name = "a", Count = 1 }, new Thing { Id = 2, Name = "b", Count = 2 } }));
+            Assert.True(await _things.InsertItemAsync(new Thing { Id = 3, Name = "b", Count = 3 }));
+
+            var found = Assert.Single(await _things.GetItemsAsync(x => x.Name == "b" && x.Count > 2));
+            Assert.IsType<Thing>(found);
+            Assert.Equal(3, found.Id);
+
+            found.Count = 30;
+            Assert.True(await _things.UpdateItemAsync(found));
+            Assert.Equal(30, (await _things.GetItemAsync(3)).Count);
+
+            Assert.True(await _things.DeleteItemsAsync(x => x.Name == "b"));
+            Assert.False(await _things.DeleteItemsAsync((Expression<Func<IThing, bool>>)null));
+            Assert.Equal("a", Assert.Single(await _things.GetItemsAsync()).Name);
+        }
+
+        [Fact]
+        public async Task UntranslatableFilterIsAppliedInMemory()
+        {
+            Assert.True(await _things.InsertOrReplaceItemsAsync(new[] { new Thing { Id = 1, Name = "a" }, new Thing { Id = 2, Name = "b" } }));
+
+            Assert.Equal(2, Assert.Single(await _things.GetItemsAsync(x => IsB(x))).Id);
+            Assert.Equal(2, (await _things.GetItemAsync(x => IsB(x))).Id);
+            Assert.True(await _things.DeleteItemsAsync(x => IsB(x)));
+            Assert.Equal(1, Assert.Single(await _things.GetItemsAsync()).Id);
+        }
+    }
+}
