@@ -45,13 +45,14 @@ namespace PribeRix.DataAccess.SQLite.Connection
             Console.WriteLine("========= SQLCIPHER =======");
             if (_sqLiteCipherKeySetter != null)
             {
-                // Only the passphrase is used: a blank passphrase, or a setter built with a byte
-                // key, opens the file without a key.
-                if (!string.IsNullOrWhiteSpace(_sqLiteCipherKeySetter.PassPhraseKey))
+                // A setter built with a byte key gives that key, else its passphrase; a blank
+                // passphrase opens the file without a key.
+                bool byteKey = _sqLiteCipherKeySetter.KeyType == SQLiteCipherKeyType.ByteKey;
+                if (byteKey || !string.IsNullOrWhiteSpace(_sqLiteCipherKeySetter.PassPhraseKey))
                 {
                     sqlCConnectionString = new SQLiteConnectionString(_dbPath,
                         SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, false,
-                        _sqLiteCipherKeySetter.PassPhraseKey);
+                        byteKey ? (object)_sqLiteCipherKeySetter.ByteKey : _sqLiteCipherKeySetter.PassPhraseKey);
                 }
             }
 
