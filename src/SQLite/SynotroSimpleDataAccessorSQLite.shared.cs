@@ -407,7 +407,7 @@ namespace PribeRix.DataAccess.SQLite
             var result = (false, "");
             try
             {
-                if (_dbAsyncConnection.GetConnection().IsInTransaction)
+                if (!_dbAsyncConnection.GetConnection().IsInTransaction)
                 {
                     result.Item1 = false;
                     return result;

@@ -383,7 +383,7 @@ namespace PribeRix.DataAccess.SQLite
             var result = (transactionBeginResult: false, transactionSavePoint: string.Empty);
             try
             {
-                if (_dbAsyncConnection.GetConnection().IsInTransaction)
+                if (!_dbAsyncConnection.GetConnection().IsInTransaction)
                 {
                     result.transactionBeginResult = false;
                     return result;

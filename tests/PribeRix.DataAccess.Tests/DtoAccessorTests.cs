@@ -41,6 +41,25 @@ namespace PribeRix.DataAccess.Tests
         }
 
         [Fact]
+        public async Task SavePointRollsBackOnlyTheWorkAfterIt()
+        {
+            Assert.True((await _things.BeginTransactionAsync()).DidInitiate);
+            Assert.False((await _things.BeginTransactionAsync()).DidInitiate);
+            Assert.True(await _things.InsertItemsAsync(new[] { new Thing { Id = 1, Name = "kept" } }));
+            var savePoint = await _things.SaveTransactionPointAsync();
+            Assert.True(savePoint.Success);
+            Assert.True(await _things.InsertOrReplaceItemsAsync(new[] { new Thing { Id = 2, Name = "undone" } }));
+            Assert.True(await _things.RollBackTransactionAsync(savePoint.savePoint));
+            Assert.True(await _things.CommitTransactionAsync());
+            Assert.False(await _things.CommitTransactionAsync());
+
+            await _things.BeginTransactionAsync();
+            Assert.True(await _things.DeleteItemsAsync(x => x.Id > 0));
+            Assert.True(await _things.RollBackTransactionAsync());
+            Assert.Equal("kept", Assert.Single(await _things.GetItemsAsync()).Name);
+        }
+
+        [Fact]
         public async Task UntranslatableFilterIsAppliedInMemory()
         {
             Assert.True(await _things.InsertOrReplaceItemsAsync(new[] { new Thing { Id = 1, Name = "a" }, new Thing { Id = 2, Name = "b" } }));

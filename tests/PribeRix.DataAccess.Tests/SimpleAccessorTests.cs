@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using PribeRix.Core.Entities;
 using PribeRix.DataAccess.SQLite;
 using Xunit;
 
@@ -33,6 +35,34 @@ namespace PribeRix.DataAccess.Tests
             Assert.Null(await notes.GetItemAsync(first.Id));
             Assert.True(await notes.DeleteItemsAsync(x => x.Text == "second"));
             Assert.Equal(new[] { "third" }, (await notes.GetItemsAsync()).Select(x => x.Text));
+        }
+
+        [Fact]
+        public async Task SavePointRollsBackOnlyTheWorkAfterIt()
+        {
+            await RollsBackToSavePoint(await EmptyNotes(), x => new Note { Text = x }, x => x.Text);
+        }
+
+        /// <summary>
+        /// Begin, write, save point, write, roll back to the point, commit; then a whole transaction rolled back.
+        /// </summary>
+        internal static async Task RollsBackToSavePoint<TEntity>(SynotroSimpleDataAccessorSQLite<TEntity, long> accessor, Func<string, TEntity> create, Func<TEntity, string> text)
+            where TEntity : class, ISynotroEntity<long>, new()
+        {
+            Assert.True((await accessor.BeginTransactionAsync()).transactionBeginResult);
+            Assert.False((await accessor.BeginTransactionAsync()).transactionBeginResult);
+            Assert.True(await accessor.InsertItemsAsync(new[] { create("kept") }));
+            var savePoint = await accessor.SaveTransactionPointAsync();
+            Assert.True(savePoint.transactionBeginResult);
+            Assert.True(await accessor.InsertOrReplaceItemsAsync(new[] { create("undone") }));
+            Assert.True(await accessor.RollBackTransactionAsync(savePoint.transactionSavePoint));
+            Assert.True(await accessor.CommitTransactionAsync());
+            Assert.False(await accessor.CommitTransactionAsync());
+
+            await accessor.BeginTransactionAsync();
+            Assert.True(await accessor.DeleteItemsAsync(await accessor.GetItemsAsync()));
+            Assert.True(await accessor.RollBackTransactionAsync());
+            Assert.Equal(new[] { "kept" }, (await accessor.GetItemsAsync()).Select(text));
         }
     }
 }

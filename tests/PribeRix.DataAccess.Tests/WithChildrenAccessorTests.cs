@@ -62,6 +62,12 @@ namespace PribeRix.DataAccess.Tests
         }
 
         [Fact]
+        public async Task SavePointRollsBackOnlyTheWorkAfterIt()
+        {
+            await SimpleAccessorTests.RollsBackToSavePoint(_parents, x => NewParent(0, x), x => x.Name);
+        }
+
+        [Fact]
         public async Task PlainOverridesStoreListUpdateAndDeleteEntities()
         {
             var first = NewParent(0, "first");
