@@ -14,7 +14,9 @@ namespace PribeRix.DataAccess.Tests
 
         public WithChildrenAccessorTests()
         {
-            Task.WaitAll(_parents.DropAsync(recreate: true), _children.DropAsync(recreate: true), _grandChildren.DropAsync(recreate: true));
+            _parents.DropAsync(recreate: true).Wait();
+            _children.DropAsync(recreate: true).Wait();
+            _grandChildren.DropAsync(recreate: true).Wait();
         }
 
         private static Parent NewParent(long id, string name, params Child[] children)
