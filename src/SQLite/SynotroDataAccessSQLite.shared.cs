@@ -48,7 +48,7 @@ namespace PribeRix.DataAccess.SQLite
             if (recreate)
                 await _dbAsyncConnection.CreateTableAsync<TEntityDTO>();
 
-            return (resultInt > 0);
+            return (resultInt >= 0);
         }
 
         public async override Task<IEnumerable<TEntity>> GetItemsAsync(System.Linq.Expressions.Expression<Func<TCommonInterface, bool>> filter = null)
@@ -98,7 +98,7 @@ namespace PribeRix.DataAccess.SQLite
         public async override Task<TEntity> GetItemAsync(TEntityIdType id)
         {
             TEntityDTO item = await _dbAsyncConnection
-                .GetAsync<TEntityDTO>(id);
+                .FindAsync<TEntityDTO>(id);
             return item?.ToEntity();
         }
 

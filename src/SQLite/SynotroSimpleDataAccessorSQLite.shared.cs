@@ -55,7 +55,7 @@ namespace PribeRix.DataAccess.SQLite
                     resultInt = await _dbAsyncConnection.DropTableAsync<TEntity>();
                 }
 
-                return resultInt > 0;
+                return resultInt >= 0;
             }
             catch (Exception e)
             {
@@ -104,7 +104,7 @@ namespace PribeRix.DataAccess.SQLite
         {
             try
             {
-                var item = await _dbAsyncConnection.GetAsync<TEntity>(id);
+                var item = await _dbAsyncConnection.FindAsync<TEntity>(id);
                 if (item == null)
                 {
                     _logger.Warning($"Couldn't find item with id : {id}");

@@ -38,7 +38,7 @@ namespace PribeRix.DataAccess.SQLite
                 else
                     resultInt = await _dbAsyncConnection.DropTableAsync<TEntity>();
 
-                return resultInt > 0;
+                return resultInt >= 0;
             }
             catch (Exception e)
             {
@@ -95,7 +95,7 @@ namespace PribeRix.DataAccess.SQLite
         {
             try
             {
-                var item = await _dbAsyncConnection.GetAsync<TEntity>(id);
+                var item = await _dbAsyncConnection.FindAsync<TEntity>(id);
                 if (item == null)
                     _logger.Warning($"Couldn't find item with id : {id}");
                 return item;

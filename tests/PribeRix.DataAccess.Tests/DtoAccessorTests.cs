@@ -38,6 +38,11 @@ namespace PribeRix.DataAccess.Tests
             Assert.True(await _things.DeleteItemsAsync(x => x.Name == "b"));
             Assert.False(await _things.DeleteItemsAsync((Expression<Func<IThing, bool>>)null));
             Assert.Equal("a", Assert.Single(await _things.GetItemsAsync()).Name);
+            Assert.Null(await _things.GetItemAsync(3));
+            Assert.False(await _things.UpdateItemAsync(found));
+
+            Assert.True(await _things.DropAsync(recreate: true));
+            Assert.True(await _things.DropAsync());
         }
 
         [Fact]

@@ -33,8 +33,13 @@ namespace PribeRix.DataAccess.Tests
 
             Assert.True(await notes.DeleteItemAsync(first));
             Assert.Null(await notes.GetItemAsync(first.Id));
+            Assert.Equal($"Couldn't find item with id : {first.Id}", TestDatabase.Logger.Messages.Last());
             Assert.True(await notes.DeleteItemsAsync(x => x.Text == "second"));
             Assert.Equal(new[] { "third" }, (await notes.GetItemsAsync()).Select(x => x.Text));
+
+            Assert.True(await notes.DropAsync(recreate: true));
+            Assert.True(await notes.DropAsync(recreate: true));
+            Assert.True(await notes.DropAsync());
         }
 
         [Fact]

@@ -87,12 +87,16 @@ namespace PribeRix.DataAccess.Tests
             Assert.Equal(first.Id, (await _parents.GetItemAsync(x => x.Name == "changed")).Id);
 
             Assert.True(await _parents.DeleteItemAsync(first));
+            Assert.Null(await _parents.GetItemAsync(first.Id));
+            Assert.Equal($"Couldn't find item with id : {first.Id}", TestDatabase.Logger.Messages.Last());
             Assert.True(await _parents.DeleteItemsAsync(new[] { new Parent { Id = 10 } }));
             Assert.True(await _parents.DeleteItemsAsync(x => x.Name == "second"));
             Assert.Equal(new[] { "third" }, (await _parents.GetItemsAsync()).Select(x => x.Name));
 
             Assert.True(await _parents.DropAsync(recreate: true));
             Assert.Empty(await _parents.GetItemsAsync());
+            Assert.True(await _parents.DropAsync(recreate: true));
+            Assert.True(await _parents.DropAsync());
         }
     }
 }
