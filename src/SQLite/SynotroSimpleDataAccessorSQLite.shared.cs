@@ -143,8 +143,9 @@ namespace PribeRix.DataAccess.SQLite
                     {
                         result = (await _dbAsyncConnection.Table<TEntity>().ToListAsync())?.FirstOrDefault(filter.Compile().Invoke);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        _logger.Error($"SQLiteDataAccessor.GetItemAsync Error: {ex.Message}", ex);
                         result = null;
                     }
                 }

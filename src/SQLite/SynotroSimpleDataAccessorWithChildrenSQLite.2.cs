@@ -130,6 +130,7 @@ namespace PribeRix.DataAccess.SQLite
                 }
                 catch (Exception ex)
                 {
+                    _logger.Error($"SQLiteDataAccessor.GetItemAsync Error: {ex.Message}", ex);
                     result = default(TEntity);
                 }
             }
@@ -523,6 +524,7 @@ namespace PribeRix.DataAccess.SQLite
                 }
                 catch (Exception ex)
                 {
+                    _logger.Error($"SQLiteDataAccessor.GetItemWithChildrenAsync Error: {ex.Message}", ex);
                     result = default(TEntity);
                 }
                 
