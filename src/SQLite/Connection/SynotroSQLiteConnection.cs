@@ -18,6 +18,7 @@ namespace PribeRix.DataAccess.SQLite.Connection
         /// or key; the first caller's settings win.
         /// </summary>
         private static volatile SQLiteAsyncConnection _sqliteAsyncConnection;
+        private static readonly object _connectionLock = new object();
         private readonly ISQLiteCipherKeySetter _sqLiteCipherKeySetter = null;
 
         public SynotroSQLiteConnection(IDbFileLocator sqLiteDbFileLocator = null, ISQLiteCipherKeySetter sqLiteCipherKeySetter = null)
@@ -38,32 +39,38 @@ namespace PribeRix.DataAccess.SQLite.Connection
             if (_sqliteAsyncConnection != null)
                 return _sqliteAsyncConnection;
 
-            var sqlCConnectionString = new SQLiteConnectionString(_dbPath,
-                SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex,
-                false);
-
-            Console.WriteLine("========= SQLCIPHER =======");
-            if (_sqLiteCipherKeySetter != null)
+            lock (_connectionLock)
             {
-                // A setter built with a byte key gives that key, else its passphrase; a blank
-                // passphrase opens the file without a key.
-                bool byteKey = _sqLiteCipherKeySetter.KeyType == SQLiteCipherKeyType.ByteKey;
-                if (byteKey || !string.IsNullOrWhiteSpace(_sqLiteCipherKeySetter.PassPhraseKey))
+                if (_sqliteAsyncConnection != null)
+                    return _sqliteAsyncConnection;
+
+                var sqlCConnectionString = new SQLiteConnectionString(_dbPath,
+                    SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex,
+                    false);
+
+                Console.WriteLine("========= SQLCIPHER =======");
+                if (_sqLiteCipherKeySetter != null)
                 {
-                    sqlCConnectionString = new SQLiteConnectionString(_dbPath,
-                        SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, false,
-                        byteKey ? (object)_sqLiteCipherKeySetter.ByteKey : _sqLiteCipherKeySetter.PassPhraseKey);
+                    // A setter built with a byte key gives that key, else its passphrase; a blank
+                    // passphrase opens the file without a key.
+                    bool byteKey = _sqLiteCipherKeySetter.KeyType == SQLiteCipherKeyType.ByteKey;
+                    if (byteKey || !string.IsNullOrWhiteSpace(_sqLiteCipherKeySetter.PassPhraseKey))
+                    {
+                        sqlCConnectionString = new SQLiteConnectionString(_dbPath,
+                            SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, false,
+                            byteKey ? (object)_sqLiteCipherKeySetter.ByteKey : _sqLiteCipherKeySetter.PassPhraseKey);
+                    }
                 }
+
+                SQLitePCL.Batteries_V2.Init();
+                SQLitePCL.raw.FreezeProvider();
+                _sqliteAsyncConnection = new SQLiteAsyncConnection(sqlCConnectionString);
+
+                string test = _sqliteAsyncConnection.ExecuteScalarAsync<string>("PRAGMA cipher_version").GetAwaiter()
+                    .GetResult();
+
+                return _sqliteAsyncConnection;
             }
-
-            SQLitePCL.Batteries_V2.Init();
-            SQLitePCL.raw.FreezeProvider();
-            _sqliteAsyncConnection = new SQLiteAsyncConnection(sqlCConnectionString);
-
-            string test = _sqliteAsyncConnection.ExecuteScalarAsync<string>("PRAGMA cipher_version").GetAwaiter()
-                .GetResult();
-
-            return _sqliteAsyncConnection;
         }
     }
 }
