@@ -124,7 +124,7 @@ namespace PribeRix.DataAccess.SQLite
             try
             {
                 item = await _dbAsyncConnection
-                    .GetAsync<TEntityDTO>(filterForDTO);
+                    .FindAsync<TEntityDTO>(filterForDTO);
             }
             catch (Exception e)
             {

@@ -39,6 +39,9 @@ namespace PribeRix.DataAccess.Tests
             Assert.False(await _things.DeleteItemsAsync((Expression<Func<IThing, bool>>)null));
             Assert.Equal("a", Assert.Single(await _things.GetItemsAsync()).Name);
             Assert.Null(await _things.GetItemAsync(3));
+            var logged = TestDatabase.Logger.Messages.Count;
+            Assert.Null(await _things.GetItemAsync(x => x.Name == "b"));
+            Assert.Equal(logged, TestDatabase.Logger.Messages.Count);
             Assert.False(await _things.UpdateItemAsync(found));
 
             Assert.True(await _things.DropAsync(recreate: true));
