@@ -183,7 +183,7 @@ namespace PribeRix.DataAccess.SQLite
             IEnumerable<TEntityDTO> entityDTOs = items.Select(x => GetNewDTOFromEntity(x));
             int resultInt = 0;
 
-            if (((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+            if (_dbAsyncConnection.GetConnection().IsInTransaction)
             {
                 foreach (var entityDTO in entityDTOs)
                 {
@@ -232,7 +232,7 @@ namespace PribeRix.DataAccess.SQLite
             IEnumerable<TEntityDTO> entityDTOs = items.Select(x => GetNewDTOFromEntity(x));
             int resultInt = 0;
 
-            if (((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+            if (_dbAsyncConnection.GetConnection().IsInTransaction)
             {
                 foreach (var entityDTO in entityDTOs)
                 {
@@ -276,7 +276,7 @@ namespace PribeRix.DataAccess.SQLite
             int resultInt = 0;
 
 
-            if (((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+            if (_dbAsyncConnection.GetConnection().IsInTransaction)
             {
                 List<TEntityDTO> resultDto;
                 try
@@ -346,13 +346,13 @@ namespace PribeRix.DataAccess.SQLite
             (bool success, string savePoint) result = (false, string.Empty);
             try
             {
-                if (((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+                if (_dbAsyncConnection.GetConnection().IsInTransaction)
                 {
                     result.success = false;
                     return result;
                 }
 
-                result.savePoint = ((SQLiteConnection)_dbAsyncConnection.GetConnection()).SaveTransactionPoint();
+                result.savePoint = _dbAsyncConnection.GetConnection().SaveTransactionPoint();
                 result.success = true;
                 return result;
             }
@@ -369,13 +369,13 @@ namespace PribeRix.DataAccess.SQLite
             (bool success, string savePoint) result = (false, string.Empty);
             try
             {
-                if (!((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+                if (!_dbAsyncConnection.GetConnection().IsInTransaction)
                 {
                     result.success = false;
                     return result;
                 }
 
-                result.savePoint = ((SQLiteConnection)_dbAsyncConnection.GetConnection()).SaveTransactionPoint();
+                result.savePoint = _dbAsyncConnection.GetConnection().SaveTransactionPoint();
                 result.success = true;
                 return result;
             }
@@ -391,9 +391,9 @@ namespace PribeRix.DataAccess.SQLite
         {
             try
             {
-                if (((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+                if (_dbAsyncConnection.GetConnection().IsInTransaction)
                 {
-                    ((SQLiteConnection)_dbAsyncConnection.GetConnection()).Commit();
+                    _dbAsyncConnection.GetConnection().Commit();
                 }
                 else
                 {
@@ -413,12 +413,12 @@ namespace PribeRix.DataAccess.SQLite
         {
             try
             {
-                if (((SQLiteConnection)_dbAsyncConnection.GetConnection()).IsInTransaction)
+                if (_dbAsyncConnection.GetConnection().IsInTransaction)
                 {
                     if (!String.IsNullOrWhiteSpace(transactionSavePoint))
-                        ((SQLiteConnection)_dbAsyncConnection.GetConnection()).RollbackTo(transactionSavePoint);
+                        _dbAsyncConnection.GetConnection().RollbackTo(transactionSavePoint);
                     else
-                        ((SQLiteConnection)_dbAsyncConnection.GetConnection()).Rollback();
+                        _dbAsyncConnection.GetConnection().Rollback();
                 }
                 else
                 {
