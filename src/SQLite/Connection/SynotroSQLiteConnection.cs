@@ -66,7 +66,7 @@ namespace PribeRix.DataAccess.SQLite.Connection
                 SQLitePCL.raw.FreezeProvider();
                 _sqliteAsyncConnection = new SQLiteAsyncConnection(sqlCConnectionString);
 
-                string test = _sqliteAsyncConnection.ExecuteScalarAsync<string>("PRAGMA cipher_version").GetAwaiter()
+                _sqliteAsyncConnection.ExecuteScalarAsync<string>("PRAGMA cipher_version").GetAwaiter()
                     .GetResult();
 
                 return _sqliteAsyncConnection;
