@@ -237,14 +237,12 @@ namespace PribeRix.DataAccess.SQLite
                 }
                 else
                 {
-                    var resultIntReadOnly = resultInt;
                     await _dbAsyncConnection.RunInTransactionAsync(tran => {
                         foreach (var entity in items)
                         {
-                            resultIntReadOnly += tran.InsertOrReplace(entity);
+                            resultInt += tran.InsertOrReplace(entity);
                         }
                     });
-                    resultInt = resultIntReadOnly;
                 }
 
                 return resultInt == items?.Count();
@@ -301,15 +299,13 @@ namespace PribeRix.DataAccess.SQLite
                 }
                 else
                 {
-                    var resultIntReadOnly = resultInt;
                     await _dbAsyncConnection.RunInTransactionAsync(tran =>
                     {
                         foreach (var entity in items)
                         {
-                            resultIntReadOnly += tran.Delete(entity);
+                            resultInt += tran.Delete(entity);
                         }
                     });
-                    resultInt = resultIntReadOnly;
                 }
 
                 return resultInt == items?.Count();
@@ -359,15 +355,13 @@ namespace PribeRix.DataAccess.SQLite
                 }
                 else
                 {
-                    var resultIntReadOnly = resultInt;
                     await _dbAsyncConnection.RunInTransactionAsync(tran =>
                     {
                         foreach (var entity in items)
                         {
-                            resultIntReadOnly += tran.Delete(entity);
+                            resultInt += tran.Delete(entity);
                         }
                     });
-                    resultInt = resultIntReadOnly;
                 }
 
                 return resultInt == items?.Count();
